@@ -3,7 +3,6 @@ using System.Threading;
 using System.Net.Sockets;
 using Thrift.Transport;
 using Thrift.Server;
-using Ixvera.SmartDsn.Utils;
 using RR.ThriftInterface;
 
 using Ixvera.Proglibs.Dus;
