@@ -12,45 +12,71 @@ namespace Ixvera.RR.Server
     /// RIP units; after the connection phase it enters pri2 connect and prepare, and on Ctrl+C it
     /// shuts the units down with the shutdown manager's mode.
     /// </summary>
-    public static class Program
+    public class Program
     {
+        public Settings Settings { get; private set; }
+        public SLAMIServer SLAMIServer { get; private set; }
+        public Receiver Receiver { get; private set; }
+        public SSM2Mediator Mediator { get; private set; }
+        private ServerStarter _mServerStarter;
+
         public static int Main()
         {
-            var cosiServerSession = CosiConnector.Connect().RegisterClient("RRServer");
-            var settings = new Settings();
-            settings.OnRegister(cosiServerSession);
-
-            var slamiServer = new SLAMIServer(ActiveObjectFactory.CreateActiveObject());
-            var receiver = new Receiver(settings, slamiServer, cosiServerSession, ActiveObjectFactory.CreateActiveObject());
-            slamiServer.OnRegister(settings, cosiServerSession, receiver);
-            SlamiConnector.Publish(slamiServer);
-
-            var mediator = new SSM2Mediator();
-            mediator.OnConnect();
+            var program = new Program();
+            program.Start();
             var stop = new ManualResetEventSlim(false);
             Console.CancelKeyPress += (sender, e) =>
             {
                 e.Cancel = true;
                 stop.Set();
             };
-
-            var serverStarter = new ServerStarter(receiver, settings);
-            serverStarter.StartServer();
-            receiver.WaitForEndOfConnectionPhase();
-
-            slamiServer.OnConnect();
-            receiver.EnterPri2Connect();
-            slamiServer.OnPrepare(Environment.MachineName);
+            program.Pri2ConnectAndPrepare();
             Dus.Trace2("RRServer running, Ctrl+C stops it");
-
             stop.Wait();
-            receiver.Shutdown(mediator.ShutdownMode.ToString());
-            serverStarter.Dispose();
-            receiver.Dispose();
-            slamiServer.Dispose();
-            mediator.OnDisconnect();
-            settings.OnDisconnect();
+            program.Shutdown();
             return 0;
+        }
+
+        /// <summary>
+        /// Loads the settings and starts listening for RIP units; the connection phase runs from here.
+        /// </summary>
+        public void Start()
+        {
+            var cosiServerSession = CosiConnector.Connect().RegisterClient("RRServer");
+            Settings = new Settings();
+            Settings.OnRegister(cosiServerSession);
+
+            SLAMIServer = new SLAMIServer(ActiveObjectFactory.CreateActiveObject());
+            Receiver = new Receiver(Settings, SLAMIServer, cosiServerSession, ActiveObjectFactory.CreateActiveObject());
+            SLAMIServer.OnRegister(Settings, cosiServerSession, Receiver);
+            SlamiConnector.Publish(SLAMIServer);
+
+            Mediator = new SSM2Mediator();
+            Mediator.OnConnect();
+            _mServerStarter = new ServerStarter(Receiver, Settings);
+            _mServerStarter.StartServer();
+        }
+
+        /// <summary>
+        /// Waits for the end of the connection phase, then enters pri2 connect and prepare with
+        /// this machine as the master.
+        /// </summary>
+        public void Pri2ConnectAndPrepare()
+        {
+            Receiver.WaitForEndOfConnectionPhase();
+            SLAMIServer.OnConnect();
+            Receiver.EnterPri2Connect();
+            SLAMIServer.OnPrepare(Environment.MachineName);
+        }
+
+        public void Shutdown()
+        {
+            Receiver.Shutdown(Mediator.ShutdownMode.ToString());
+            _mServerStarter.Dispose();
+            Receiver.Dispose();
+            SLAMIServer.Dispose();
+            Mediator.OnDisconnect();
+            Settings.OnDisconnect();
         }
     }
 }

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace RipUnitStandIn
 {
-    public static class Program
+    internal static class Program
     {
         public static int Main(string[] args)
         {
