@@ -109,9 +109,9 @@ namespace RRServer.Tests
         public SlamiClient Slami() => new SlamiClient();
 
         /// <summary>A RIP unit stand-in on loopback, registered with this server.</summary>
-        public RipUnit Unit(string id, string dripiSession = null, string tbsiSession = null)
+        public RipUnit Unit(string id, string dripiSession = null, string tbsiSession = null, string ip = "127.0.0.1")
         {
-            var unit = new RipUnit(id, "127.0.0.1", ClientPort);
+            var unit = new RipUnit(id, ip, ClientPort);
             unit.Serve();
             _units.Add(unit);
             unit.RegisterAsync("127.0.0.1", ServerPort, dripiSession, tbsiSession).Wait();
