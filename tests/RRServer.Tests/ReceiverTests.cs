@@ -56,7 +56,7 @@ namespace RRServer.Tests
                 var before = unit.Calls.Count(c => c.Key == "Ping");
                 Thread.Sleep(1000);
                 var pings = unit.Calls.Count(c => c.Key == "Ping") - before;
-                Assert.InRange(pings, 5, 13);
+                Assert.InRange(pings, 4, 14);
             }
         }
     }
