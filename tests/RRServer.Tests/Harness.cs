@@ -92,12 +92,13 @@ namespace RRServer.Tests
     public class Host : IDisposable
     {
         private readonly List<RipUnit> _units = new List<RipUnit>();
+        private readonly string _persistFile;
 
         public Host(int connectionTimeout = 200, int upgradeTimeout = 1000, int watchdogInterval = 100, params string[] knownUnits)
         {
             ServerPort = Harness.FreePort();
             ClientPort = Harness.FreePort();
-            Harness.PersistFile(ServerPort, ClientPort, connectionTimeout, upgradeTimeout, watchdogInterval, knownUnits);
+            _persistFile = Harness.PersistFile(ServerPort, ClientPort, connectionTimeout, upgradeTimeout, watchdogInterval, knownUnits);
             Program = new Program();
             Program.Start();
         }
@@ -133,6 +134,7 @@ namespace RRServer.Tests
         {
             Program.Shutdown();
             _units.ForEach(u => u.Stop());
+            File.Delete(_persistFile);
         }
     }
 

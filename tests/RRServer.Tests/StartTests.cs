@@ -15,7 +15,7 @@ namespace RRServer.Tests
         {
             var serverPort = Harness.FreePort();
             var clientPort = Harness.FreePort();
-            Harness.PersistFile(serverPort, clientPort, 500, 1000, 200, "RU-gone");
+            var persistFile = Harness.PersistFile(serverPort, clientPort, 500, 1000, 200, "RU-gone");
             var output = new StringBuilder();
             var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "RRServer.dll")) { RedirectStandardOutput = true };
             using (var server = Process.Start(start))
@@ -38,6 +38,7 @@ namespace RRServer.Tests
                 Assert.Equal("Cold", unit.Calls.Single(c => c.Key == "Shutdown").Value[0]);
                 Assert.True(unit.Stopped.Wait(5000));
             }
+            File.Delete(persistFile);
         }
     }
 }
