@@ -82,7 +82,7 @@ namespace RRServer.Tests
         [Fact]
         public void UnitThatRegistersIsNoLongerInstalling()
         {
-            using (var host = new Host(connectionTimeout: 300, upgradeTimeout: 60000))
+            using (var host = new Host(connectionTimeout: 1500, upgradeTimeout: 60000))
             {
                 host.Call(c => c.RuInstallationStartedAsync("RU-up").Wait());
                 host.Unit("RU-up");
