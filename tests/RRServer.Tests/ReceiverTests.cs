@@ -67,14 +67,14 @@ namespace RRServer.Tests
         public void UnitStillInstallingAfterTheUpgradeTimeoutTimesOut()
         {
             var watch = Stopwatch.StartNew();
-            using (var host = new Host(connectionTimeout: 200, upgradeTimeout: 500))
+            using (var host = new Host(connectionTimeout: 1000, upgradeTimeout: 500))
             {
                 var slami = host.Slami();
                 host.Call(c => c.RuInstallationStartedAsync("RU-inst").Wait());
                 Assert.Empty(slami.Updates);
 
                 host.Program.Receiver.WaitForEndOfConnectionPhase();
-                Assert.True(watch.ElapsedMilliseconds >= 700);
+                Assert.True(watch.ElapsedMilliseconds >= 1500);
                 Assert.Equal(RipUnitState.RuInstallationTimeout, slami.Last("RU-inst").State);
             }
         }
@@ -93,11 +93,11 @@ namespace RRServer.Tests
         [Fact]
         public void StartupWithoutInstallingRipUnitsEndsTheWaitAtOnce()
         {
-            using (var host = new Host(connectionTimeout: 100, upgradeTimeout: 60000))
+            using (var host = new Host(connectionTimeout: 500, upgradeTimeout: 60000))
             {
                 var slami = host.Slami();
                 host.Call(c => c.RuInstallationStartedAsync("RU-skip").Wait());
-                Thread.Sleep(300);
+                Thread.Sleep(700);
 
                 slami.Session.StartupWithoutInstallingRipUnits();
                 Assert.True(Task.Run(() => host.Program.Receiver.WaitForEndOfConnectionPhase()).Wait(2000));
