@@ -69,12 +69,13 @@ namespace Ixvera.RR.Server
             }
 
             _mSLAMIServer.AddRipUnitInfo(ci);
-            _mSettings.AddRipUnitClient(ci.BmmRipUnitId);
             sender.SynchronizeSecuritySettings(_mSLAMIServer.GetSecuritySettings(ci));
             BamiConnector.Connect().RegisterClient(ci.BmmRipUnitId, new IpcClientStubBami(sender));
             RsiConnector.Connect().RegisterClient(ci.BmmRipUnitId, new IpcClientStubRsi(sender));
             if (pri2Connected)
             {
+                // Units that register before pri2 connect are stored by OnPrepare, after the population check.
+                _mSettings.AddRipUnitClient(ci.BmmRipUnitId);
                 sender.EnterPri2Connect();
             }
             return Task.CompletedTask;

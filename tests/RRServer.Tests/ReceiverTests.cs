@@ -23,6 +23,7 @@ namespace RRServer.Tests
                 using (var host = new Host())
                 {
                     var slami = host.Slami();
+                    host.Program.Pri2ConnectAndPrepare();
                     var unit = host.Unit("RU-reg");
                     Harness.WaitUntil(() => unit.Calls.Any(c => c.Key == "Ping"), "a ping");
 

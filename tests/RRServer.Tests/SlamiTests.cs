@@ -65,7 +65,7 @@ namespace RRServer.Tests
                 var slami = host.Slami();
                 host.Unit("RU-kept");
                 Assert.Equal(RipUnitState.CmNotConnected, slami.Updates[0].Single(u => u.BmmRipUnitId == "RU-gone").State);
-                host.Call(c => c.RuInstallationStartedAsync("RU-new").Wait());
+                host.Unit("RU-new", ip: "127.0.0.2");
                 var mark = Harness.Mark();
 
                 host.Program.Pri2ConnectAndPrepare();

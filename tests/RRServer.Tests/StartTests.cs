@@ -32,7 +32,7 @@ namespace RRServer.Tests
                     unit.RegisterAsync("127.0.0.1", serverPort).Wait();
                     Harness.WaitUntil(printed("RRServer running"), "prepare");
                     Harness.WaitUntil(() => unit.Calls.Any(c => c.Key == "EnterPri2Connect"), "pri2 connect");
-                    Assert.True(printed("FLOG ScalableRipChangeOfConfiguration: RIP unit population changed. New: . Removed: RU-gone.")());
+                    Assert.True(printed("FLOG ScalableRipChangeOfConfiguration: RIP unit population changed. New: RU-start. Removed: RU-gone.")());
 
                     Process.Start("kill", "-INT " + server.Id).WaitForExit();
                     Assert.True(server.WaitForExit(10000));
