@@ -125,17 +125,20 @@ namespace Ixvera.RR.Server
         }
 
         /// <summary>
-        /// Unlike the reverse lookup, this one reads the list without taking the lock. It returns
-        /// an empty string when nothing matches.
+        /// Like the reverse lookup, this one reads the list under the lock. It returns an empty
+        /// string when nothing matches.
         /// </summary>
         public string BmmRipUnitId2RipUnitCmdNetIp(string ripUnitId)
         {
             string result = "";
-            foreach (var ripUnitInfo in _mRipUnitInfos)
+            lock (_mSharedActiveObjectIpc)
             {
-                if (ripUnitInfo.BmmRipUnitId == ripUnitId)
+                foreach (var ripUnitInfo in _mRipUnitInfos)
                 {
-                    result = ripUnitInfo.RipUnitCmdNetIp;
+                    if (ripUnitInfo.BmmRipUnitId == ripUnitId)
+                    {
+                        result = ripUnitInfo.RipUnitCmdNetIp;
+                    }
                 }
             }
             return result;

@@ -1180,12 +1180,19 @@ namespace Ixvera.RR.Server
             // Send to remote method
             InvokeRemote(() =>
             {
-                Dus.Assert(_mTClientSession != null, "Cannot call actions in the client if the connection is closed");
-                BitmapInfo bitmapInfoThrift = _mTClientSession.AttachBitmap(bitmapId, ripUnitId);
-                // SetResult runs only when AttachBitmap returns without throwing. On an exception,
-                // control passes to HandleSendFailed inside InvokeRemote, and this task is not
-                // completed there.
-                task.SetResult(bitmapInfoThrift);
+                try
+                {
+                    Dus.Assert(_mTClientSession != null, "Cannot call actions in the client if the connection is closed");
+                    BitmapInfo bitmapInfoThrift = _mTClientSession.AttachBitmap(bitmapId, ripUnitId);
+                    task.SetResult(bitmapInfoThrift);
+                }
+                catch (Exception e)
+                {
+                    // The waiting caller gets the exception, and InvokeRemote still reports the
+                    // failed send.
+                    task.SetException(e);
+                    throw;
+                }
             },
             "AttachBitmap: " + ripUnitId + "/" + bitmapId);
 
@@ -1228,9 +1235,17 @@ namespace Ixvera.RR.Server
             // Send to remote method
             InvokeRemote(() =>
             {
-                Dus.Assert(_mTClientSession != null, "Cannot call actions in the client if the connection is closed");
-                global::FileInfo fileInfo = _mTClientSession.OpenBitmap(bitmapId, ripUnitId, openMode);
-                task.SetResult(fileInfo);
+                try
+                {
+                    Dus.Assert(_mTClientSession != null, "Cannot call actions in the client if the connection is closed");
+                    global::FileInfo fileInfo = _mTClientSession.OpenBitmap(bitmapId, ripUnitId, openMode);
+                    task.SetResult(fileInfo);
+                }
+                catch (Exception e)
+                {
+                    task.SetException(e);
+                    throw;
+                }
             },
             "OpenBitmap: " + ripUnitId + " / " + bitmapId);
 

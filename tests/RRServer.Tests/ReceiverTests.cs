@@ -126,6 +126,22 @@ namespace RRServer.Tests
         }
 
         [Fact]
+        public void AttachAndOpenBitmapThatFailRaiseTheErrorInsteadOfWaitingForever()
+        {
+            using (var host = new Host(watchdogInterval: 60000))
+            {
+                host.Call(c => c.RegisterClientAsync(new ClientInformation { Ip = "127.0.0.1", DataPathAddress = "127.0.0.1", BmmRipUnitId = "RU-nobody" }).Wait());
+                var bami = BamiConnector.Connect().Clients["RU-nobody"];
+                foreach (var call in new Action[] { () => bami.AttachBitmap(1, "RU-nobody"), () => bami.OpenBitmap(2, "RU-nobody", Ixvera.IFace.Bmmi.OpenMode.Read) })
+                {
+                    var task = Task.Run(call);
+                    Assert.True(Task.WhenAny(task, Task.Delay(5000)).Result == task, "the call returned");
+                    Assert.True(task.IsFaulted);
+                }
+            }
+        }
+
+        [Fact]
         public void WithTheLinkUpItIsAnInternalFaultAndTheTbsiSessionGeneratesLogging()
         {
             var output = FailWithNobodyListening("RU-up1");

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using Ixvera.IFace.Slami;
 using Ixvera.IFace.Ssm2i;
 using Xunit;
@@ -29,6 +30,27 @@ namespace RRServer.Tests
                 unit.RegisterAsync("127.0.0.1", host.ServerPort).Wait();
                 Harness.WaitUntil(() => other.Updates.Count == 1, "the other client's update");
                 Assert.Single(slami.Updates);
+            }
+        }
+
+        [Fact]
+        public void IdLookUpWhileUnitsRegisterDoesNotFail()
+        {
+            using (var host = new Host())
+            {
+                var server = SlamiConnector.Connect();
+                var changes = Task.Run(() =>
+                {
+                    for (var i = 0; i < 3000; i++)
+                    {
+                        host.Program.SLAMIServer.AddRipUnitInfo(new ClientInformation { Ip = "127.0.0.1", DataPathAddress = "127.0.0.1", BmmRipUnitId = "RU-" + i % 50 });
+                    }
+                });
+                while (!changes.IsCompleted)
+                {
+                    server.BmmRipUnitId2RipUnitCmdNetIp("RU-none");
+                }
+                changes.Wait();
             }
         }
 
