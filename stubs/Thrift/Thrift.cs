@@ -57,10 +57,22 @@ namespace Thrift.Transport
         }
     }
 
+    /// <summary>
+    /// Listens from construction on, as the older API did, so units can connect once StartServer
+    /// returns; a port in use surfaces as SocketException. The server's own Listen finds it listening.
+    /// </summary>
     public class TServerSocket : TServerSocketTransport
     {
         public TServerSocket(int port) : base(port, new TConfiguration(), 0)
         {
+            try
+            {
+                Listen();
+            }
+            catch (TTransportException e) when (e.InnerException is SocketException socketException)
+            {
+                throw socketException;
+            }
         }
     }
 
