@@ -12,7 +12,7 @@ namespace Ixvera.RR.Server
 {
     public class Sender : IDisposable
     {
-        public string _mClientIp { get; private set; }
+        public string ClientIp { get; private set; }
 
         public string TbsiSessionId { get; set; }
 
@@ -38,7 +38,7 @@ namespace Ixvera.RR.Server
             _mDisposed = false;
             _mSharedActiveObjectThrift = sharedActiveObjectThrift;
             _mRipUnitId = ripUnitId;
-            _mClientIp = clientIp;
+            ClientIp = clientIp;
             _mReceiver = receiver;
             OpenConnection(clientIp, clientPort);
         }
@@ -960,17 +960,17 @@ namespace Ixvera.RR.Server
                     PathParams pathParams     = new PathParams();
 
                     // Set PlacedObject -> Path -> PathParams -> ClipBox.
-                    PairXY pathMinPair_X = new PairXY();
-                    pathMinPair_X.X = placedObject.Path.ClipBox.Min.X;
-                    pathMinPair_X.Y = placedObject.Path.ClipBox.Min.Y;
+                    PairXY pathMinPair = new PairXY();
+                    pathMinPair.X = placedObject.Path.ClipBox.Min.X;
+                    pathMinPair.Y = placedObject.Path.ClipBox.Min.Y;
 
-                    PairXY pathMinPair_Y = new PairXY();
-                    pathMinPair_Y.X = placedObject.Path.ClipBox.Max.X;
-                    pathMinPair_Y.Y = placedObject.Path.ClipBox.Max.Y;
+                    PairXY pathMaxPair = new PairXY();
+                    pathMaxPair.X = placedObject.Path.ClipBox.Max.X;
+                    pathMaxPair.Y = placedObject.Path.ClipBox.Max.Y;
 
                     Box clipBox = new Box();
-                    clipBox.Min = pathMinPair_X;
-                    clipBox.Max = pathMinPair_Y;
+                    clipBox.Min = pathMinPair;
+                    clipBox.Max = pathMaxPair;
 
                     pathParams.ClipBox        = clipBox;
 
@@ -998,12 +998,11 @@ namespace Ixvera.RR.Server
                         }
                         if (plotCommand.HasX == true)
                         {
-                            // The explicit cast to double matches the wire field type.
-                            plot.X = (double)plotCommand.X;
+                            plot.X = plotCommand.X;
                         }
                         if (plotCommand.HasY == true)
                         {
-                            plot.Y = (double)plotCommand.Y;
+                            plot.Y = plotCommand.Y;
                         }
                         plotCommandList.Add(plot);
                     }
@@ -1012,7 +1011,7 @@ namespace Ixvera.RR.Server
                     // Set PlacedObject -> Path -> PathParams -> Stroke.
                     if (placedObject.Path.HasStrokeColor)
                     {
-                        pathParams.StrokeWidth = (double)placedObject.Path.StrokeWidth;
+                        pathParams.StrokeWidth = placedObject.Path.StrokeWidth;
                         Cmyk strokeCmyk = new Cmyk();
                         strokeCmyk.C = placedObject.Path.StrokeColor.C;
                         strokeCmyk.M = placedObject.Path.StrokeColor.M;
@@ -1196,9 +1195,7 @@ namespace Ixvera.RR.Server
             },
             "AttachBitmap: " + ripUnitId + "/" + bitmapId);
 
-            await task.Task;
-
-            return task.Task.Result;
+            return await task.Task;
         }
 
         internal IFace.Bmmi.BitmapInfo AttachBitmap(int bitmapId, string ripUnitId)
@@ -1249,9 +1246,7 @@ namespace Ixvera.RR.Server
             },
             "OpenBitmap: " + ripUnitId + " / " + bitmapId);
 
-            await task.Task;
-
-            return task.Task.Result;
+            return await task.Task;
         }
 
         internal IFace.Bmmi.FileInfo OpenBitmap(int bitmapId, string ripUnitId, IFace.Bmmi.OpenMode openMode)
