@@ -38,11 +38,11 @@ namespace Ixvera.RR.Server
         private readonly ManualResetEventSlim _mConnectionPhaseEnded;
         private bool _mPri2Connected;
 
-        public Receiver(Settings settings, SLAMIServer sLAMIServer, Ixvera.IFace.Cosi.IServerSession cosiServerSession, IActiveObject sharedActiveObjectThrift)
+        public Receiver(Settings settings, SLAMIServer slamiServer, Ixvera.IFace.Cosi.IServerSession cosiServerSession, IActiveObject sharedActiveObjectThrift)
         {
             _mDisposed = false;
             _mSettings = settings;
-            _mSLAMIServer = sLAMIServer;
+            _mSLAMIServer = slamiServer;
             _mCosiServerSession = cosiServerSession;
             _mSharedActiveObjectThrift = sharedActiveObjectThrift;
             _mSenders = new Dictionary<string, Sender>();
@@ -171,7 +171,7 @@ namespace Ixvera.RR.Server
             }
             if (_mUpgradeTimeoutRunning)
             {
-                ContinueAfterConnectionUpgradeTimout();
+                ContinueAfterConnectionUpgradeTimeout();
             }
             else if (installing)
             {
@@ -186,7 +186,7 @@ namespace Ixvera.RR.Server
             }
         }
 
-        public void ContinueAfterConnectionUpgradeTimout()
+        public void ContinueAfterConnectionUpgradeTimeout()
         {
             _mConnectionTimer?.Stop();
             _mSLAMIServer.CheckRuInstallationTimeout();

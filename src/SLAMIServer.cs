@@ -26,7 +26,7 @@ namespace Ixvera.RR.Server
         private readonly IActiveObject _mSharedActiveObjectIpc;
 
         private Settings _mSettings;
-        private SecuritySettingsProvider mSecuritySettingsProvider;
+        private SecuritySettingsProvider _mSecuritySettingsProvider;
 
         private Ixvera.IFace.Cosi.IServerSession _mCosiServerSession;
 
@@ -57,7 +57,7 @@ namespace Ixvera.RR.Server
             _mSettings = settings;
             _mCosiServerSession = cosiServerSession;
             _mReceiver = receiver;
-            mSecuritySettingsProvider = new SecuritySettingsProvider(_mCosiServerSession);
+            _mSecuritySettingsProvider = new SecuritySettingsProvider(_mCosiServerSession);
             // Starts the list with the persisted known clients as CmNotConnected entries, so units
             // that were seen before show up even before they reconnect.
             Init_MRipUnitInfos(_mSettings.GetKnownClients());
@@ -219,7 +219,7 @@ namespace Ixvera.RR.Server
         /// only when it is non-empty. This method sends no session update, so callers push updates
         /// themselves.
         /// </summary>
-        public void AddErrorRipUnit(string BmmRipUnitId, string ripUnitCmdNetIp, RipUnitState state)
+        public void AddErrorRipUnit(string bmmRipUnitId, string ripUnitCmdNetIp, RipUnitState state)
         {
             Dus.Assert(state != RipUnitState.Ok);
 
@@ -235,7 +235,7 @@ namespace Ixvera.RR.Server
                 }
 
                 info.RipUnitDataNetIp = "error";
-                info.BmmRipUnitId = BmmRipUnitId;
+                info.BmmRipUnitId = bmmRipUnitId;
                 info.State = state;
                 info.IsMaster = false;
 
@@ -315,17 +315,17 @@ namespace Ixvera.RR.Server
         {
             lock (_mSharedActiveObjectIpc)
             {
-                var v = new List<string>();
+                var ids = new List<string>();
 
                 foreach (var ripUnit in _mRipUnitInfos)
                 {
                     if (!ripUnit.IsMaster && ripUnit.State != RipUnitState.CmNotConnected)
                     {
-                        v.Add(ripUnit.BmmRipUnitId);
+                        ids.Add(ripUnit.BmmRipUnitId);
                     }
                 }
 
-                return v;
+                return ids;
             }
         }
 
@@ -465,12 +465,12 @@ namespace Ixvera.RR.Server
         /// Called by the session itself. The session is disposed after it is removed, so sends that
         /// come later no longer reach it.
         /// </summary>
-        internal void UnregisterClient(SLAMIServerSession sLAMIServerSession)
+        internal void UnregisterClient(SLAMIServerSession session)
         {
             lock (_mSharedActiveObjectIpc)
             {
-                _mSessions.Remove(sLAMIServerSession);
-                sLAMIServerSession.Dispose();
+                _mSessions.Remove(session);
+                session.Dispose();
             }
         }
 
@@ -511,12 +511,12 @@ namespace Ixvera.RR.Server
         internal void StartupWithoutInstallingRipUnits()
         {
             Dus.Trace2("StartupWithoutInstallingRipUnits");
-            _mReceiver.ContinueAfterConnectionUpgradeTimout();
+            _mReceiver.ContinueAfterConnectionUpgradeTimeout();
         }
 
         internal SecuritySettings GetSecuritySettings(ClientInformation ci)
         {
-            return mSecuritySettingsProvider.GetSecuritySettings(ci);
+            return _mSecuritySettingsProvider.GetSecuritySettings(ci);
         }
 
         //----------------------------------------------------------------------- 

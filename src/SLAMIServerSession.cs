@@ -15,11 +15,11 @@ namespace Ixvera.RR.Server
         private SLAMIServer _mSLAMIServer;
         private bool _mDisposed;
 
-        public SLAMIServerSession(IClientSession clientSession, SLAMIServer sLAMIServer)
+        public SLAMIServerSession(IClientSession clientSession, SLAMIServer slamiServer)
         {
             _mDisposed = false;
             _clientSession = clientSession;
-            _mSLAMIServer = sLAMIServer;
+            _mSLAMIServer = slamiServer;
         }
 
         /// <summary>

@@ -84,11 +84,11 @@ namespace Ixvera.RR.Server
         public List<string> GetKnownClients()
         {
             List<string> clients = new List<string>();
-            bool successfull;
+            bool success;
             // Entries with no id attribute or an empty one are skipped, so the result holds only
             // non-empty ids and may be empty.
-            IResource ripunitsResource = _mPersistServerSession.GetResourceByPath("RES_CTLRSVC_SETTINGS/RES_RR_CONFIG/RES_LASTKNOWN_RIPUNITS", out successfull);
-            Dus.Assert(successfull, "No success getting RES_CTLRSVC_SETTINGS/RES_RR_CONFIG/RES_LASTKNOWN_RIPUNITS");
+            IResource ripunitsResource = _mPersistServerSession.GetResourceByPath("RES_CTLRSVC_SETTINGS/RES_RR_CONFIG/RES_LASTKNOWN_RIPUNITS", out success);
+            Dus.Assert(success, "No success getting RES_CTLRSVC_SETTINGS/RES_RR_CONFIG/RES_LASTKNOWN_RIPUNITS");
             foreach (IResource res in ripunitsResource.GetAllChildResources())
             {
                 string client = res.GetStringAttribute(1027);
@@ -113,15 +113,15 @@ namespace Ixvera.RR.Server
             // duplicates are kept, empty strings are dropped, and an empty list clears every
             // stored entry.
             ripunitsResource.RemoveAllChildResources();
-            foreach (string i in clients)
+            foreach (string client in clients)
             {
-                if (!String.IsNullOrEmpty(i))
+                if (!String.IsNullOrEmpty(client))
                 {
                     IResource subResource = ripunitsResource.CreateChildResource(277, rp, ref success);
                     Dus.Assert(success, "Failed creating child resource");
                     // A single AttributeItem is reused for every entry, and only its Value changes
                     // each time through the loop.
-                    ai.Value = i;
+                    ai.Value = client;
                     subResource.CreateAttribute(ai);
                     ripunitsResource.AddChildResource(subResource);
                     subResource = null;
